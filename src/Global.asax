@@ -1,0 +1,1 @@
+<%@ Application Inherits="Web_App_Licensing.MvcApplication" Language="C#" %>
