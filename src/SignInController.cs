@@ -27,7 +27,7 @@ namespace Web_App_Licensing.Controllers
         public ActionResult SignIn(tblAdmin adminModel)
         {
             
-                int? adminId = licensingDbEntities.CheckAdminExist(adminModel.Email, StringSequence.HASHString(adminModel.Password, HashAlgorithmType.SHA256)).FirstOrDefault();
+                int? adminId = licensingDbEntities.CheckAdminExist(adminModel.Email, adminModel.Password).FirstOrDefault();
 
                 string MessageToDisplay=string.Empty;
 
@@ -67,7 +67,7 @@ namespace Web_App_Licensing.Controllers
             admin.Firstname = adminModel.Firstname;
             admin.Name = adminModel.Name;
             admin.Email = adminModel.Email;
-            admin.Password = StringSequence.HASHString(adminModel.Password, HashAlgorithmType.SHA256);
+            admin.Password = StringSequence.HASHPassword(adminModel.Password);
 
             licensingDbEntities.tblAdmin.Add(admin);
             try
@@ -88,6 +88,8 @@ namespace Web_App_Licensing.Controllers
                         return View();
                     }
                 }
+                ViewBag.Message = JavascriptService.JsMessageAlerte("Compte Admin non créé");
+                return View();
             }
             return View("Index");
             

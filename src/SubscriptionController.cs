@@ -153,7 +153,7 @@ namespace Web_App_Licensing.Controllers
             tblCompany newComapny = new tblCompany();
             newComapny.Name = NewCompanyModel.Name;
             newComapny.Email = NewCompanyModel.Email;
-            newComapny.Password = NewCompanyModel.Password;
+            newComapny.Password = NewCompanyModel.Password == null ? null : StringSequence.HASHPassword(NewCompanyModel.Password);
             newComapny.Code = StringSequence.GenerateStringID(StringSequenceSize.Nano);
             newComapny.CreateAt = DateTime.Now;
 

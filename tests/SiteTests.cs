@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -11,6 +12,8 @@ public class SiteTests
     static readonly HttpClient Client = new HttpClient { BaseAddress = new Uri("http://127.0.0.1:8080/") };
     static readonly string Storage = Path.Combine(AppContext.BaseDirectory, "../../../../src/Storage/Subscriptions");
     static string Unique => Guid.NewGuid().ToString("N").Substring(0, 8);
+
+    static string Db(string sql) => Process.Start(new ProcessStartInfo("sqlite3", $"\"{AppContext.BaseDirectory}../../../../src/App_Data/Licensing.db\" \"{sql}\"") { RedirectStandardOutput = true }).StandardOutput.ReadToEnd();
 
     static string Get(string path) => Client.GetStringAsync(path).Result;
 
@@ -32,6 +35,9 @@ public class SiteTests
         Post("SignIn/SignUp", $"Firstname=Ada&Name={name}&Email={name}@test.org&Password=secret");
         Assert.Contains("Welcome Ada " + name, Post("SignIn/SignIn", $"Email={name}@test.org&Password=secret"));
         Assert.Contains("Error password", Post("SignIn/SignIn", $"Email={name}@test.org&Password=wrong"));
+        Post("SignIn/SignUp", $"Firstname=Ada&Name={name}&Email=2{name}@test.org&Password=secret");
+        string[] stored = Db($"SELECT Password FROM tblAdmin WHERE Name='{name}'").Split('\n');
+        Assert.NotEqual(stored[0], stored[1]);
         Assert.Contains("User not exist", Post("SignIn/SignIn", $"Email=no{name}@test.org&Password=secret"));
     }
 
@@ -58,6 +64,7 @@ public class SiteTests
         string first = Post("Subscription/Create", licence + $"&Licence[0].CompanyID=0&Licence[0].tblCompany.Name={company}&Licence[0].tblCompany.Email={company}@test.org&Licence[0].tblCompany.Password=p");
         Match row = Regex.Match(first, $"<td>{company}</td>.*9999.*<td>([\\w-]{{29}})</td><td><a href=\"/Subscription/Show/(\\d+)\"");
         string key = row.Groups[1].Value;
+        Assert.NotEqual("p\n", Db($"SELECT Password FROM tblCompany WHERE Name='{company}'"));
         Assert.Contains(key, Get("Subscription/Show/" + row.Groups[2].Value));
         Assert.Contains(key, Get("Subscription/Index"));
         string decrypted = Directory.GetFiles(Storage, "*Decrypt.txt").Single(f => File.ReadAllText(f).Contains(company));

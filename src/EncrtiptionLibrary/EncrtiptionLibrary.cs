@@ -17,6 +17,16 @@ namespace EncrtiptionLibrary
             return string.Concat(SHA256.Create().ComputeHash(Encoding.UTF8.GetBytes(text)).Select(b => b.ToString("x2")));
         }
 
+        public static string HASHPassword(string password, string hash = null)
+        {
+            byte[] salt = hash == null ? new byte[16] : Convert.FromBase64String(hash.Split(':')[0]);
+            if (hash == null) RandomNumberGenerator.Create().GetBytes(salt);
+            using (Rfc2898DeriveBytes pbkdf2 = new Rfc2898DeriveBytes(password, salt, 100000, HashAlgorithmName.SHA256))
+            {
+                return Convert.ToBase64String(salt) + ":" + Convert.ToBase64String(pbkdf2.GetBytes(32));
+            }
+        }
+
         public static string Encrypt(string text, string key)
         {
             return Convert.ToBase64String(Crypt(Encoding.UTF8.GetBytes(text), key, true));

@@ -5,6 +5,7 @@ using System.Data.Entity;
 using System.Data.Entity.ModelConfiguration.Conventions;
 using System.Linq;
 using System.Text;
+using EncrtiptionLibrary;
 
 namespace Web_App_Licensing.Models.dbContext
 {
@@ -28,7 +29,7 @@ namespace Web_App_Licensing.Models.dbContext
         public IEnumerable<int?> CheckAdminExist(string Email, string Password)
         {
             tblAdmin admin = tblAdmin.FirstOrDefault(x => x.Email == Email);
-            yield return admin == null ? -1 : admin.Password == Password ? admin.ID : -2;
+            yield return admin == null ? -1 : admin.Password == StringSequence.HASHPassword(Password, admin.Password) ? admin.ID : -2;
         }
     }
 
