@@ -150,22 +150,22 @@ namespace Web_App_Licensing.Controllers
         public int CreateCompagny(tblCompany NewCompanyModel)
         {
             int newid = 0;
-            tblCompany newComapny = new tblCompany();
-            newComapny.Name = NewCompanyModel.Name;
-            newComapny.Email = NewCompanyModel.Email;
-            newComapny.Password = NewCompanyModel.Password == null ? null : StringSequence.HASHPassword(NewCompanyModel.Password);
-            newComapny.Code = StringSequence.GenerateStringID(StringSequenceSize.Nano);
-            newComapny.CreateAt = DateTime.Now;
+            tblCompany newCompany = new tblCompany();
+            newCompany.Name = NewCompanyModel.Name;
+            newCompany.Email = NewCompanyModel.Email;
+            newCompany.Password = NewCompanyModel.Password == null ? null : StringSequence.HASHPassword(NewCompanyModel.Password);
+            newCompany.Code = StringSequence.GenerateStringID(StringSequenceSize.Nano);
+            newCompany.CreateAt = DateTime.Now;
 
-            newComapny.tblLicense = NewCompanyModel.tblLicense;
-            newComapny.tblCompanyUser = NewCompanyModel.tblCompanyUser;
+            newCompany.tblLicense = NewCompanyModel.tblLicense;
+            newCompany.tblCompanyUser = NewCompanyModel.tblCompanyUser;
 
-            licensingDbEntities.tblCompany.Add(newComapny);
+            licensingDbEntities.tblCompany.Add(newCompany);
 
             try
             {
                 licensingDbEntities.SaveChanges();
-                newid = newComapny.ID;
+                newid = newCompany.ID;
             }
             catch (DbUpdateException e)
             {
